@@ -12,7 +12,7 @@ namespace InstallRootCACert
     public partial class MainForm : Form
     {
         private string CertName = "ValnobexCA";
-        private string Url = "https://valnobex.com/CACertificate/ValnobexCA.cer";
+        private string Url = Properties.Settings.Default.Url;
         ToolTip tooltip = new ToolTip();
         TextLogger Logs = new TextLogger();
         TextLogger TempLogs = new TextLogger();

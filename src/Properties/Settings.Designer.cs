@@ -12,5 +12,14 @@ namespace InstallRootCACert.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://valnobex.com/CACertificate/ValnobexCA.cer")]
+        public string Url {
+            get {
+                return ((string)(this["Url"]));
+            }
+        }
     }
 }
