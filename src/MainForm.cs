@@ -68,6 +68,7 @@ namespace InstallRootCACert
             string tempFolder = Path.GetTempPath();
             string tempFilePath = Path.Combine(tempFolder, TextLogger.AppName);
             TempLogs.InitializeLog("", tempFilePath);
+            Logs.InitializeLog();
 
             if (!Helper.IsAdministrator())
             {

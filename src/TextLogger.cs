@@ -130,10 +130,7 @@ namespace InstallRootCACert
                 {
                     File.CreateText(logFilePath).Close();
                 }
-                // Even when the log file was just created, this throws whenever the directory
-                // argument is empty or names no existing folder, so the default Logs folder always
-                // sets OpStatus here; the built path is still returned.
-                if (!Directory.Exists(direcoty)) throw new Exception("Log directory '" + direcoty + "' doesn't exist.");
+                if (!Directory.Exists(dirPath)) throw new Exception("Log directory '" + dirPath + "' doesn't exist.");
             }
             catch (Exception ex)
             {

@@ -16,15 +16,19 @@ namespace InstallRootCACert.Tests
 
         static string TempLog => Path.Combine(Path.GetTempPath(), "InstallRootCACert", "InstallRootCACert_" + Today + ".log");
 
+        static string ExeLog => Path.Combine(Path.GetDirectoryName(typeof(TextLogger).Assembly.Location), "Logs", "InstallRootCACert_" + Today + ".log");
+
         [Fact]
-        public void Start_LoadsWithStatusHiddenAndStartsTempLog()
+        public void Start_LoadsWithStatusHiddenAndStartsBothLogs()
         {
             File.Delete(TempLog);
+            File.Delete(ExeLog);
             using (var form = new MainForm())
             {
                 form.Show();
                 Assert.False(form.Controls.Find("lblStatus", true)[0].Visible);
                 Assert.Contains("Application session started", File.ReadAllText(TempLog));
+                Assert.Contains("Application session started", File.ReadAllText(ExeLog));
             }
         }
     }
