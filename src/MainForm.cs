@@ -107,14 +107,12 @@ namespace InstallRootCACert
                 if (File.Exists(tempFilePath))
                 {
                     Log("Installing Certificate '" + tempFilePath + "'");
-                    using (var cert = new X509Certificate2())
+                    var certPath = tempFilePath;
+                    using (var cert = new X509Certificate2(certPath, string.Empty, X509KeyStorageFlags.PersistKeySet))
                     {
-                        var certPath = tempFilePath;
-                        cert.Import(certPath, string.Empty, X509KeyStorageFlags.PersistKeySet);
-
                         using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
                         {
-                            store.Open(OpenFlags.MaxAllowed);
+                            store.Open(OpenFlags.ReadWrite);
                             store.Add(cert);
                         }
                         Log("Certificate installed successfully on local machine. Config files are being created.");
