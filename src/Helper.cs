@@ -56,8 +56,11 @@ namespace InstallRootCACert
                     bro.Name = (string)subKey.GetValue(null);
                     RegistryKey key = subKey.OpenSubKey("shell\\open\\command");
                     bro.Path = key.GetValue(null).ToString().StripQuotes();
+                    key.Close();
                     RegistryKey key2 = subKey.OpenSubKey("DefaultIcon");
                     bro.IconPath = key2.GetValue(null).ToString().StripQuotes();
+                    key2.Close();
+                    subKey.Close();
                     lstBrowsers.Add(bro);
                     if (bro.Path != null)
                         bro.Version = FileVersionInfo.GetVersionInfo(bro.Path).FileVersion;
@@ -70,6 +73,7 @@ namespace InstallRootCACert
                     Error(ex, title, form);
                 }
             }
+            oKey.Close();
             return lstBrowsers;
         }
 

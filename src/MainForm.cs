@@ -309,6 +309,7 @@ namespace InstallRootCACert
             jj.WaitForExit();
 
             string info = jj.StandardError.ReadToEnd();
+            jj.Dispose();
             if (!string.IsNullOrWhiteSpace(info))
                 ErrorMsgbox("Could not terminate '" + imageName + "'");
         }
@@ -382,11 +383,13 @@ namespace InstallRootCACert
                     RedirectStandardError = true
                 });
 
-                pr.WaitForExit();
+                var errorRead = pr.StandardError.ReadToEndAsync();
 
                 string info = pr.StandardOutput.ReadToEnd();
+                pr.WaitForExit();
 
-                string error = pr.StandardError.ReadToEnd();
+                string error = errorRead.Result;
+                pr.Dispose();
                 if (!string.IsNullOrWhiteSpace(error))
                 {
                     LogError("Error: could not verify the cert '" + path + "'. " + error);

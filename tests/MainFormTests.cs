@@ -157,5 +157,33 @@ namespace InstallRootCACert.Tests
                 Assert.Equal("Valnobex Certificate is not trusted", Status(form));
             }
         }
+
+        [Fact]
+        public void Verify_ToolWritesMoreThanThePipeHolds_StillSaysTrusted()
+        {
+            using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(Cert);
+            }
+            // A certutil that dumps 100 KB before the stand-in's answer; a blocked run is ended after 30 s.
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "MainFormTests-certutil")).FullName;
+            File.WriteAllText(Path.Combine(dir, "certutil"), "#!/bin/bash\nexec timeout 30 bash -c 'seq 20000; \"$0\" \"$@\"' \"" + Path.Combine(Stubs, "certutil") + "\" \"$@\"\n");
+            Process.Start("chmod", "+x " + Path.Combine(dir, "certutil")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            try
+            {
+                using (var form = Open(CertUrl))
+                {
+                    Assert.Empty(Click(form, "btnVerify"));
+                    Assert.Equal("Valnobex Certificate is trusted", Status(form));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
     }
 }
