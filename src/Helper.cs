@@ -21,9 +21,9 @@ namespace InstallRootCACert
             MessageBox.Show(form, mesasge, title, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
-        public static void Error(Exception mesasge, string title, Form form = null)
+        public static void Error(Exception ex, string title, Form form = null)
         {
-            MessageBox.Show(form, GetExceptionDetails(mesasge), title, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(form, GetExceptionDetails(ex), title, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         public static string GetExceptionDetails(Exception ex)

@@ -30,11 +30,11 @@ namespace InstallRootCACert
             Logs.LogErrorMessage(msg);
             TempLogs.LogErrorMessage(msg);
         }
-        private void ErrorMsgbox(Exception msg)
+        private void ErrorMsgbox(Exception ex)
         {
-            Helper.Error(msg, this.Text, this);
-            Logs.LogErrorMessage(msg);
-            TempLogs.LogErrorMessage(msg);
+            Helper.Error(ex, this.Text, this);
+            Logs.LogErrorMessage(ex);
+            TempLogs.LogErrorMessage(ex);
         }
 
         private void InfoMsgbox(string msg)
@@ -50,10 +50,10 @@ namespace InstallRootCACert
             TempLogs.LogErrorMessage(msg);
         }
 
-        private void LogError(Exception msg)
+        private void LogError(Exception ex)
         {
-            Logs.LogErrorMessage(msg);
-            TempLogs.LogErrorMessage(msg);
+            Logs.LogErrorMessage(ex);
+            TempLogs.LogErrorMessage(ex);
         }
 
         private void Log(string msg)
@@ -297,7 +297,7 @@ namespace InstallRootCACert
 
         void EndProcessTree(string imageName)
         {
-            Process jj = Process.Start(new ProcessStartInfo
+            Process pr = Process.Start(new ProcessStartInfo
             {
                 FileName = "taskkill",
                 Arguments = "/im " + imageName +" /f ",
@@ -306,11 +306,11 @@ namespace InstallRootCACert
                 RedirectStandardError = true
 
             });
-            jj.WaitForExit();
+            pr.WaitForExit();
 
-            string info = jj.StandardError.ReadToEnd();
-            jj.Dispose();
-            if (!string.IsNullOrWhiteSpace(info))
+            string error = pr.StandardError.ReadToEnd();
+            pr.Dispose();
+            if (!string.IsNullOrWhiteSpace(error))
                 ErrorMsgbox("Could not terminate '" + imageName + "'");
         }
 

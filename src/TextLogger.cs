@@ -266,11 +266,11 @@ namespace InstallRootCACert
             Console.WriteLine(msg);
             Console.ForegroundColor = prev;
         }
-        static void ShowMessage(Exception msg, ConsoleColor color)
+        static void ShowMessage(Exception ex, ConsoleColor color)
         {
             var prev = Console.ForegroundColor;
             Console.ForegroundColor = color;
-            Console.WriteLine("Exception in LogToFile. " + GetExceptionDetails(msg));
+            Console.WriteLine("Exception in LogToFile. " + GetExceptionDetails(ex));
             Console.ForegroundColor = prev;
         }
         /// <summary>
