@@ -12,13 +12,13 @@ namespace InstallRootCACert
 {
     public class Helper
     {
-        public static void Info(string mesasge, string title, Form form = null)
+        public static void Info(string message, string title, Form form = null)
         {
-            MessageBox.Show(form, mesasge, title, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(form, message, title, MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
-        public static void Error(string mesasge, string title, Form form = null)
+        public static void Error(string message, string title, Form form = null)
         {
-            MessageBox.Show(form, mesasge, title, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            MessageBox.Show(form, message, title, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         public static void Error(Exception ex, string title, Form form = null)

@@ -97,26 +97,26 @@ namespace InstallRootCACert
             LogWarningToFile(szMsg, LogFile);
         }
 
-        static string GetLogFileName(string tag, string direcoty = "")
+        static string GetLogFileName(string tag, string directory = "")
         {
             string logFileName = string.Empty;
             string logFilePath = string.Empty;
             string dirPath = string.Empty;
             // With the format dd.MM.yy, 5 March 2024 gives "05.03.24", so each calendar day gets
             // one file and later sessions that day append to it.
-            string currentFomatedDate = String.Format("{0:dd.MM.yy}", DateTime.Now);
+            string currentFormattedDate = String.Format("{0:dd.MM.yy}", DateTime.Now);
 
             try
             {
                 if (string.IsNullOrEmpty(tag))
-                    logFileName = AppName + "_" + currentFomatedDate + ".log";
+                    logFileName = AppName + "_" + currentFormattedDate + ".log";
                 else
-                    logFileName = tag + "_" + currentFomatedDate + ".log";
-                if (string.IsNullOrEmpty(direcoty))
+                    logFileName = tag + "_" + currentFormattedDate + ".log";
+                if (string.IsNullOrEmpty(directory))
                     dirPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Logs";
                 else
                 {
-                    dirPath = direcoty;
+                    dirPath = directory;
                 }
 
                 logFilePath = dirPath + @"\" + logFileName;
@@ -150,14 +150,14 @@ namespace InstallRootCACert
 
             // The hh specifier is the 12-hour clock with no AM/PM, so 09:00 and 21:00 on the same
             // day both give "dd.MM.yy.09" and share one file.
-            string currentFomatedDate = String.Format("{0:dd.MM.yy.hh}", DateTime.Now);
+            string currentFormattedDate = String.Format("{0:dd.MM.yy.hh}", DateTime.Now);
 
             try
             {
                 if (string.IsNullOrEmpty(tag))
-                    logFileName = AppName + "Errors_" + currentFomatedDate + ".log";
+                    logFileName = AppName + "Errors_" + currentFormattedDate + ".log";
                 else
-                    logFileName = tag + "Errors__" + currentFomatedDate + ".log";
+                    logFileName = tag + "Errors__" + currentFormattedDate + ".log";
 
                 dirPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Logs";
 
