@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
-using System.Text;
 using System.Windows.Forms;
 
 namespace InstallRootCACert
@@ -82,10 +81,7 @@ namespace InstallRootCACert
             string firefoxPath = string.Empty;
             try
             {
-                StringBuilder sb = new StringBuilder();
                 List<Browser> browsers = GetBrowsers(title, form);
-                foreach (Browser b in browsers)
-                    sb.AppendLine(b.Path);
 
                 Browser firefox = browsers.FirstOrDefault(b => b.Path.ToLower().Contains("firefox.exe"));
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Forms;
 using System.Net;
 using System.IO;
@@ -107,8 +106,7 @@ namespace InstallRootCACert
                 if (File.Exists(tempFilePath))
                 {
                     Log("Installing Certificate '" + tempFilePath + "'");
-                    var certPath = tempFilePath;
-                    using (var cert = new X509Certificate2(certPath, string.Empty, X509KeyStorageFlags.PersistKeySet))
+                    using (var cert = new X509Certificate2(tempFilePath, string.Empty, X509KeyStorageFlags.PersistKeySet))
                     {
                         using (var store = new X509Store(StoreName.Root, StoreLocation.LocalMachine))
                         {
@@ -233,20 +231,15 @@ namespace InstallRootCACert
                 Process[] processListFF = Process.GetProcessesByName("firefox");
                 Process[] processListChrome = Process.GetProcessesByName("chrome");
                 Process[] processListMSEdge = Process.GetProcessesByName("msedge");
-                List<Process> firefoxProcesses = new List<Process>();
-                List<Process> chromeProcesses = new List<Process>();
-                List<Process> msEdgeProcesses = new List<Process>();
                 string msg = "";
                 if (processListFF.Length != 0)//process is running
                 {
                     processList.Add("firefox");
-                    firefoxProcesses = processListFF.OrderBy(p => p.Id).ToList();
                     msg = "Firefox is running. Would you like to close it?";
                 }
                 if (processListChrome.Length != 0)
                 {
                     processList.Add("chrome");
-                    chromeProcesses = processListChrome.OrderBy(p => p.Id).ToList();
                     if (!string.IsNullOrEmpty(msg))
                         msg = "Firefox and Chrome are running. Would you like to close them?";
                     else
@@ -256,7 +249,6 @@ namespace InstallRootCACert
                 if (processListMSEdge.Length != 0)
                 {
                     processList.Add("msedge");
-                    msEdgeProcesses = processListMSEdge.OrderBy(p => p.Id).ToList();
                     if (!string.IsNullOrEmpty(msg))
                         msg = "Firefox | Chrome |MS Edge are running. Would you like to close them?";
                     else
